@@ -444,7 +444,7 @@ namespace ZalriLix
             Manager.ScanAsync();
         }
 
-        private void Button_ScanFix_Click(object sender, RoutedEventArgs e)
+        private async void Button_ScanFix_Click(object sender, RoutedEventArgs e)
         {
             if (Manager.Utility.IsActivated)
             {
@@ -453,10 +453,10 @@ namespace ZalriLix
                 // The fixed count is the difference between the error total before the fix and the
                 // total after it.
                 int startcount = Manager.FoundErrors.TotalCount;
-                Manager.DeleteRegKeysAsync();
+                await Manager.DeleteRegKeysAsync();
                 // A null sender makes the gauge recompute from the current count.
                 InDeegresChanged(null,null);
-                Manager.DeleteFilesAsync();
+                await Manager.DeleteFilesAsync();
                 InDeegresChanged(null,null);
 
                 TextBlock_ScanErrorsCount.Visibility = Visibility.Collapsed;

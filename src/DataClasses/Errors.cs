@@ -154,6 +154,7 @@ namespace ZalriLix.DataClasses
             Files.PropertyChanged += InPropertyChanged;
             Privacy = new Block();
             Privacy.PropertyChanged += InPropertyChanged;
+            TotalCount = 0;
         }
 
 

@@ -206,7 +206,7 @@ namespace ZalriLix.ScanClasses
             }
         }
 
-        public async void DeleteRegKeysAsync()
+        public async Task DeleteRegKeysAsync()
         {
             RegistryKey regKey = null;
             foreach (ErrorGroup errs in FoundErrors.Registry.Errors)
@@ -287,7 +287,7 @@ namespace ZalriLix.ScanClasses
             FoundErrors.CleanDeleted(1);
         }
 
-        public async void DeleteFilesAsync()
+        public async Task DeleteFilesAsync()
         {
             // Deletion runs off the calling thread, and the lists are pruned only after it
             // finishes.

@@ -117,7 +117,7 @@ namespace ZalriLix.Tests
             defaults.Save();
             Assert.False(new ScanCategories().Data.Registry.Problems[0].IsTurnedOn);
 
-            File.WriteAllText(@"Sets\ScanCategories.xml", "<broken");
+            File.WriteAllText(Path.Combine("Sets", "ScanCategories.xml"), "<broken");
             Assert.True(new ScanCategories().Data.Registry.Problems[0].IsTurnedOn);
         }
 

@@ -25,8 +25,9 @@ namespace ZalriLix.Tests
 
         public TestSetup()
         {
-            File.Delete(@"Sets\Settings.xml");
-            File.Delete(@"Sets\ScanCategories.xml");
+            File.Delete(Path.Combine("Sets", "Settings.xml"));
+            File.Delete(Path.Combine("Sets", "ScanCategories.xml"));
+            if (Directory.Exists("Backups")) Directory.Delete("Backups", true);
             Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false);
 
             Directory.CreateDirectory(Path.Combine(Dir, "sub"));
