@@ -145,6 +145,7 @@ namespace ZalriLix
                     var sr = new StreamReader(response.GetResponseStream());
 
                     var shiftJisBytes = enc.GetBytes(sr.ReadToEnd().Replace("<BR>",""));
+                    response.Close();
 
                     var utf8Bytes = Encoding.Convert(enc, newEnc, shiftJisBytes);
 
@@ -185,6 +186,7 @@ namespace ZalriLix
                 var sr0 = new StreamReader(response.GetResponseStream());
 
                 var shiftJisBytes0 = enc0.GetBytes(sr0.ReadToEnd().Replace("<BR>", ""));
+                response.Close();
 
                 var utf8Bytes0 = Encoding.Convert(enc0, newEnc0, shiftJisBytes0);
 
