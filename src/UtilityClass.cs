@@ -414,7 +414,7 @@ namespace ZalriLix
             }
 
             var date = DateTime.Now;
-            var hh = (CurrentSettings.Data.TimeSpanSelectedInd * 12) + (15 * (CurrentSettings.Data.TimeSelectedInd - 1) / 60);
+            var hh = (CurrentSettings.Data.TimeSpanSelectedInd * 12) + (15 * (CurrentSettings.Data.TimeSelectedInd + 1) / 60);
             var mm = (15 * (CurrentSettings.Data.TimeSelectedInd + 1)) % 60;
             DayOfWeek? nextDay;
 
@@ -434,6 +434,7 @@ namespace ZalriLix
 
             var ts = new TimeSpan(i, hh, mm, 0);
             ts -= new TimeSpan(date.Hour, date.Minute, 0);
+            if (ts <= TimeSpan.Zero) ts += TimeSpan.FromDays(7);
 
             _schedulerTimer = new System.Windows.Threading.DispatcherTimer
             {
