@@ -21,6 +21,10 @@ namespace ZalriLix
 
         void Application_Startup(object sender, StartupEventArgs e)
         {
+            // Started from the Run key, the working folder is Windows' own; Sets\, Backups\ and
+            // icon.ico are read relative to the program's folder.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
             // Closing cancels every close unless an update is installing, so the process stays
             // alive in the tray until then.
             Current.ShutdownMode = ShutdownMode.OnMainWindowClose;

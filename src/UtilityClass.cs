@@ -112,7 +112,7 @@ namespace ZalriLix
             {
                 Interval = new TimeSpan(72, 0, 0)
             };
-            _updateTimer.Tick += CheckForUpdate;
+            if (CurrentSettings.Data.CheckForUpdates) _updateTimer.Tick += CheckForUpdate;
             _updateTimer.Start();
 
             ScheduleStart();

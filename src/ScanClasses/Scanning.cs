@@ -138,7 +138,9 @@ namespace ZalriLix.ScanClasses
 
             /// <summary>
             /// False only for a rooted path where neither a file nor a folder exists; of a text
-            /// that starts with a quote only the quoted part counts.
+            /// that starts with a quote only the quoted part counts, and an unquoted text also
+            /// counts as present when the text up to one of its spaces names a file, the way
+            /// Windows reads an unquoted command line.
             /// </summary>
             private static bool PathExists(string text)
             {
@@ -147,6 +149,11 @@ namespace ZalriLix.ScanClasses
                 {
                     int end = path.IndexOf('"', 1);
                     path = end == -1 ? path.Substring(1) : path.Substring(1, end - 1);
+                }
+                else
+                {
+                    for (int i = path.IndexOf(' '); i != -1; i = path.IndexOf(' ', i + 1))
+                        if (File.Exists(path.Substring(0, i))) return true;
                 }
                 return !Path.IsPathRooted(path) || File.Exists(path) || Directory.Exists(path);
             }

@@ -34,11 +34,14 @@ namespace ZalriLix.Tests
             File.WriteAllBytes(Path.Combine(Dir, "a.tmp"), new byte[2048]);
             File.WriteAllBytes(Path.Combine(Dir, "sub", "b.tmp"), new byte[10]);
             File.WriteAllText(Path.Combine(Dir, "keep.txt"), "x");
+            Directory.CreateDirectory(Path.Combine(Dir, "my tools"));
+            File.WriteAllText(Path.Combine(Dir, "my tools", "sync.exe"), "x");
             using (var key = Registry.CurrentUser.CreateSubKey(KeyPath))
             {
                 key.SetValue("present", Dir);
                 key.SetValue("missing", "\"" + Path.Combine(Dir, "gone.exe") + "\" /run");
                 key.SetValue("plain", "not a path");
+                key.SetValue("command", Path.Combine(Dir, "my tools", "sync.exe") + " /background");
                 key.CreateSubKey("Empty").Close();
                 using (var full = key.CreateSubKey("Full")) full.SetValue("v", "text");
             }
