@@ -150,7 +150,7 @@ namespace ZalriLix.ScanClasses
                     int end = path.IndexOf('"', 1);
                     path = end == -1 ? path.Substring(1) : path.Substring(1, end - 1);
                 }
-                else
+                else if (Path.IsPathRooted(path))
                 {
                     for (int i = path.IndexOf(' '); i != -1; i = path.IndexOf(' ', i + 1))
                         if (File.Exists(path.Substring(0, i))) return true;
