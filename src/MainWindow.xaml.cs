@@ -238,13 +238,16 @@ namespace ZalriLix
                     break;
                 case "Files":
                     double maxF = 0;
+                    // The delegates run later, so they use the previous targets kept here.
+                    ProgressBar previousBarF = _progressBar;
+                    TextBlock previousTextF = _progressTextBlock;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { maxF = _progressBar.Maximum; }), null);
+                    delegate { maxF = previousBarF.Maximum; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { _progressBar.Value = maxF; }), null);
+                    delegate { previousBarF.Value = maxF; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                                            new SendOrPostCallback(
-                                               delegate { _progressTextBlock.Text = "Complete"; }), null);
+                                               delegate { previousTextF.Text = "Complete"; }), null);
 
                     // Reassigned only after the Complete updates for the previous chapter were
                     // queued with the previous targets.
@@ -267,13 +270,16 @@ namespace ZalriLix
                     break;
                 case "Privacy":
                     double maxP = 0;
+                    // The delegates run later, so they use the previous targets kept here.
+                    ProgressBar previousBarP = _progressBar;
+                    TextBlock previousTextP = _progressTextBlock;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { maxP = _progressBar.Maximum; }), null);
+                    delegate { maxP = previousBarP.Maximum; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { _progressBar.Value = maxP; }), null);
+                    delegate { previousBarP.Value = maxP; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                                            new SendOrPostCallback(
-                                               delegate { _progressTextBlock.Text = "Complete"; }), null);
+                                               delegate { previousTextP.Text = "Complete"; }), null);
 
                     _progressBar = ProgressBar_PrivacyScan;
                     _progressTextBlock = TextBlock_PrivacyScanKey;
@@ -788,6 +794,9 @@ namespace ZalriLix
                 TextBlock_UpdateChecking.Visibility = Visibility.Visible;
                 TextBlock_UpdateProgress.Visibility = Visibility.Visible;
                 await Manager.Utility.CheckForUpdateAsync();
+                TextBlock_UpdateChecking.Visibility = Visibility.Collapsed;
+                TextBlock_UpdateProgress.Visibility = Visibility.Collapsed;
+                if (Manager.Utility.IsUpdateAvailable) Button_UpdateInstall.Visibility = Visibility.Visible;
             }
         }
 

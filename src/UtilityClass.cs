@@ -99,8 +99,8 @@ namespace ZalriLix
             };
 
             IsProgActivated();
-            CheckForUpdate();
             CurrentSettings = new Settings();
+            if (CurrentSettings.Data.CheckForUpdates) CheckForUpdate();
             AddStartup(null, null);
             SetCheckingUpdates(null, null);
 
@@ -296,23 +296,25 @@ namespace ZalriLix
                 var tempDir = Path.GetTempPath().TrimEnd('\\');
                 var zipPath = tempDir + "\\" + zipName;
 
-                downloader.DownloadFile(Info.DownloadUrl, zipPath);
+                using (downloader) downloader.DownloadFile(Info.DownloadUrl, zipPath);
                 if (File.Exists(zipPath))
                 {
-                    var zip = new ZipFile(zipPath);
-                    var exeName = zip.EntriesSorted.FirstOrDefault(p => p.FileName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase));
-                    if (exeName == null) return false;
-                    var path = tempDir + "\\" + extFolderName;
-
-                    if (Directory.Exists(path))
+                    using (var zip = new ZipFile(zipPath))
                     {
-                        ClearFolder(path);
-                    }
-                    zip.ExtractAll(path);
+                        var exeName = zip.EntriesSorted.FirstOrDefault(p => p.FileName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase));
+                        if (exeName == null) return false;
+                        var path = tempDir + "\\" + extFolderName;
 
-                    path += exeName.FileName;
-                    System.Diagnostics.Process.Start(path);
-                    return true;
+                        if (Directory.Exists(path))
+                        {
+                            ClearFolder(path);
+                        }
+                        zip.ExtractAll(path);
+
+                        path += exeName.FileName;
+                        System.Diagnostics.Process.Start(path);
+                        return true;
+                    }
                 }
                 return false;
             }
@@ -364,7 +366,7 @@ namespace ZalriLix
                 }
                 else
                 {
-                    key.DeleteValue("ZalriLix");
+                    key.DeleteValue("ZalriLix", false);
                 }
                 key.Flush();
                 key.Close();

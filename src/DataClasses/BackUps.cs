@@ -112,14 +112,14 @@ namespace ZalriLix.DataClasses
             foreach (var s in filesInDir)
             {
                 var name = s;
-                // Drops the "Backups\" prefix, then ".bak" plus one character per digit found,
-                // which strips the stamp. Example: "Registry 1231015.bak" has 7 digits, so 11
-                // characters go and "Registry " is left.
+                // Drops the "Backups\" prefix, then ".bak" plus the digits just before it, which
+                // strips the stamp. Example: "Registry 20250312101500.bak" ends in 14 digits, so 18
+                // characters go and "Registry " is left; digits in the group's name stay.
                 name = name.Substring(name.IndexOf('\\') + 1);
                 var numLenght = 4;
-                for (var i = name.Length - 5; i > 0; i--)
+                for (var i = name.Length - 5; i > 0 && char.IsDigit(name[i]); i--)
                 {
-                    if (char.IsDigit(name[i])) numLenght++;
+                    numLenght++;
                 }
                 name = name.Remove(name.Length - numLenght);
                 Files.Add(new BackUpFile(s, name, File.GetCreationTime(s)));
@@ -143,10 +143,9 @@ namespace ZalriLix.DataClasses
                 return;
             }
 
-            // The stamp is day, month, hour and minute unpadded, so 12 March 10:15 gives
-            // "1231015"; a second backup of the same group that minute gets the same name and
-            // File.CreateText overwrites it.
-            var backupPath = $"Backups\\{regErrors.Name} {DateTime.Now.Day}{DateTime.Now.Month}{DateTime.Now.Hour}{DateTime.Now.Minute}.bak";
+            // The stamp is the year down to the second, padded, so 12 March 2025 10:15:00 gives
+            // "20250312101500" and an earlier backup of the same group keeps its own file.
+            var backupPath = $"Backups\\{regErrors.Name} {DateTime.Now:yyyyMMddHHmmss}.bak";
 
             var file = File.CreateText(backupPath);
             // Reloading after the file exists makes the new backup appear in Files.
@@ -182,86 +181,88 @@ namespace ZalriLix.DataClasses
         {
             await Task.Factory.StartNew(() =>
             {
-                var file = File.OpenText(Files[index].FullPath);
-                var str = file.ReadLine();
-                if (str != "<Errors>")
+                using (var file = File.OpenText(Files[index].FullPath))
                 {
-                    return;
+                    var str = file.ReadLine();
+                    if (str != "<Errors>")
+                    {
+                        return;
+                    }
+                    // Each entry is five lines: <Error>, Key, Name, Value, </Error>; reading stops at
+                    // the first line that is not <Error>.
+                    str = file.ReadLine();
+                    while (str == "<Error>")
+                    {
+                        str = file.ReadLine();
+                        if (str == null)
+                        {
+                            return;
+                        }
+                        // Takes the text between the first '>' and the last '<'.
+                        var key = str.Substring(str.IndexOf('>') + 1, str.LastIndexOf('<') - str.IndexOf('>') - 1);
+                        str = file.ReadLine();
+                        if (str == null)
+                        {
+                            return;
+                        }
+                        var erName = str.Substring(str.IndexOf('>') + 1, str.LastIndexOf('<') - str.IndexOf('>') - 1);
+
+                        if (erName == "'null'")
+                            erName = null;
+
+                        str = file.ReadLine();
+                        if (str == null)
+                        {
+                            return;
+                        }
+                        var value = str.Substring(str.IndexOf('>') + 1, str.LastIndexOf('<') - str.IndexOf('>') - 1);
+
+                        if (value == "'null'")
+                            value = null;
+
+                        file.ReadLine();
+
+                        // The next entry's first line is read before the try because the continue
+                        // statements below skip the rest of the body.
+                        str = file.ReadLine();
+                        // A failure on one entry is swallowed so later entries are still restored.
+                        try
+                        {
+                            RegistryKey reserv;
+
+                            // The hive is found by searching for its name anywhere in the key; other
+                            // hives are skipped.
+                            if (key.IndexOf("HKEY_CLASSES_ROOT", StringComparison.Ordinal) != -1)
+                                reserv = Registry.ClassesRoot;
+                            else if (key.IndexOf("HKEY_CURRENT_USER", StringComparison.Ordinal) != -1)
+                                reserv = Registry.CurrentUser;
+                            else if (key.IndexOf("HKEY_LOCAL_MACHINE", StringComparison.Ordinal) != -1)
+                                reserv = Registry.LocalMachine;
+                            else
+                                continue;
+
+                            // CreateSubKey opens the path after the first backslash, creating it if
+                            // absent.
+                            if (key.IndexOf('\\') != -1)
+                                reserv = reserv.CreateSubKey(key.Substring(key.IndexOf('\\') + 1));
+
+                            if (reserv == null)
+                                continue;
+
+                            // Entries with a null name or value only recreate the key; values are
+                            // written as strings.
+                            if (erName != null && value != null)
+                                reserv.SetValue(erName, value);
+                            reserv.Flush();
+                            reserv.Close();
+                        }
+                        catch (Exception)
+                        {
+                            // ignored
+                        }
+                    }
+                    file.Close();
                 }
-                // Each entry is five lines: <Error>, Key, Name, Value, </Error>; reading stops at
-                // the first line that is not <Error>.
-                str = file.ReadLine();
-                while (str == "<Error>")
-                {
-                    str = file.ReadLine();
-                    if (str == null)
-                    {
-                        return;
-                    }
-                    // Takes the text between the first '>' and the last '<'.
-                    var key = str.Substring(str.IndexOf('>') + 1, str.LastIndexOf('<') - str.IndexOf('>') - 1);
-                    str = file.ReadLine();
-                    if (str == null)
-                    {
-                        return;
-                    }
-                    var erName = str.Substring(str.IndexOf('>') + 1, str.LastIndexOf('<') - str.IndexOf('>') - 1);
-
-                    if (erName == "'null'")
-                        erName = null;
-
-                    str = file.ReadLine();
-                    if (str == null)
-                    {
-                        return;
-                    }
-                    var value = str.Substring(str.IndexOf('>') + 1, str.LastIndexOf('<') - str.IndexOf('>') - 1);
-
-                    if (value == "'null'")
-                        value = null;
-
-                    file.ReadLine();
-
-                    // The next entry's first line is read before the try because the continue
-                    // statements below skip the rest of the body.
-                    str = file.ReadLine();
-                    // A failure on one entry is swallowed so later entries are still restored.
-                    try
-                    {
-                        RegistryKey reserv;
-
-                        // The hive is found by searching for its name anywhere in the key; other
-                        // hives are skipped.
-                        if (key.IndexOf("HKEY_CLASSES_ROOT", StringComparison.Ordinal) != -1)
-                            reserv = Registry.ClassesRoot;
-                        else if (key.IndexOf("HKEY_CURRENT_USER", StringComparison.Ordinal) != -1)
-                            reserv = Registry.CurrentUser;
-                        else if (key.IndexOf("HKEY_LOCAL_MACHINE", StringComparison.Ordinal) != -1)
-                            reserv = Registry.LocalMachine;
-                        else
-                            continue;
-
-                        // CreateSubKey opens the path after the first backslash, creating it if
-                        // absent.
-                        if (key.IndexOf('\\') != -1)
-                            reserv = reserv.CreateSubKey(key.Substring(key.IndexOf('\\') + 1));
-
-                        if (reserv == null)
-                            continue;
-
-                        // Entries with a null name or value only recreate the key; values are
-                        // written as strings.
-                        if (erName != null && value != null)
-                            reserv.SetValue(erName, value);
-                        reserv.Flush();
-                        reserv.Close();
-                    }
-                    catch (Exception)
-                    {
-                        // ignored
-                    }
-                }
-                file.Close();
             });
         }
 

@@ -26,6 +26,7 @@ namespace ZalriLix.ScanClasses
         private BackUps _backUps;
         private Errors _foundErrors;
         private Scanning _errorScanner;
+        private int _scanNumber;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -124,10 +125,12 @@ namespace ZalriLix.ScanClasses
         /// <summary>
         /// Returns void, so callers cannot await it or see its exceptions. IsScanCancelled is false
         /// while the scan runs and true once it ends, which is how StartScan tells an idle scanner
-        /// from a busy one.
+        /// from a busy one. A scan started after a cancel takes over: the cancelled one stops at
+        /// its next step without touching the new results.
         /// </summary>
         public async void ScanAsync()
         {
+            int scan = ++_scanNumber;
             ErrorScanner.IsScanCancelled = false;
             FoundErrors.Refresh();
 
@@ -137,6 +140,7 @@ namespace ZalriLix.ScanClasses
             {
                 Progress.SetCategoryProgress(new Progress.CategoryProgressParams("Registry", problem.Name, ++current, total));
                 List<RegError> regErrors = await ErrorScanner.RegScan.AllScan(problem.Paths, problem.Name);
+                if (scan != _scanNumber) return;
                 if (regErrors.Count != 0)
                 {
                     FoundErrors.Registry.Errors.Add(new ErrorGroup(problem.Name, regErrors));
@@ -164,6 +168,7 @@ namespace ZalriLix.ScanClasses
                         continue;
                     }
                     List<FileError> fileErrors = await Scanning.Files.AllScan(problem.Paths);
+                    if (scan != _scanNumber) return;
                     if (fileErrors.Count != 0)
                     {
                         FoundErrors.Files.Errors.Add(new ErrorGroup(groupName, fileErrors));
@@ -181,6 +186,7 @@ namespace ZalriLix.ScanClasses
                     string groupName = string.Format("{0}: {1}", category.Name, problem.Name);
                     Progress.SetCategoryProgress(new Progress.CategoryProgressParams("Privacy", groupName, ++current, total));
                     List<FileError> privacyErrors = await Scanning.Files.AllScan(problem.Paths);
+                    if (scan != _scanNumber) return;
                     if (privacyErrors.Count != 0)
                     {
                         FoundErrors.Privacy.Errors.Add(new ErrorGroup(groupName, privacyErrors));
@@ -280,6 +286,7 @@ namespace ZalriLix.ScanClasses
                         }
                         catch (Exception)
                         {
+                            if (regKey != null) regKey.Close();
                         }
                     }
                 });

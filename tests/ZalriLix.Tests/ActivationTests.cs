@@ -100,9 +100,14 @@ namespace ZalriLix.Tests
         {
             string record = Path.Combine(Path.GetTempPath(), "zalrilix", "installed.txt");
             File.Delete(record);
+            var settings = new ZalriLix.DataClasses.Settings();
+            settings.Data.CheckForUpdates = false;
+            settings.Save();
             using (new ServerStandIn("9.9.9.9", _zip))
             {
                 var utility = new UtilityClass();
+                // With update checks turned off, only the user's own check finds the update.
+                Assert.False(utility.IsUpdateAvailable);
                 await utility.CheckForUpdateAsync();
                 Assert.True(utility.IsUpdateAvailable);
 

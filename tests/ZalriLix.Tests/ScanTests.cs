@@ -101,6 +101,33 @@ namespace ZalriLix.Tests
             Assert.True(manager.ErrorScanner.IsScanCancelled);
             Assert.Equal(1, manager.FoundErrors.TotalCount);
             Assert.Empty(manager.FoundErrors.Privacy.Errors);
+
+            // A scan started while the cancelled one is still scanning runs alone.
+            int restarts = 0, ends = 0;
+            EventHandler restart = (s, e) =>
+            {
+                if (Interlocked.Increment(ref restarts) != 1) return;
+                manager.CancelScan();
+                manager.ScanAsync();
+            };
+            EventHandler onEnd = (s, e) =>
+            {
+                if (((Progress.CategoryProgressParams)e).Chapter == "Privacy" && ((Progress.CategoryProgressParams)e).Current == -1) Interlocked.Increment(ref ends);
+            };
+            Progress.ProgressEvent += restart;
+            Progress.CategoryProgressEvent += onEnd;
+            try
+            {
+                manager.ScanAsync();
+                Assert.True(SpinWait.SpinUntil(() => ends > 0, 60000), "the scan did not end");
+                Assert.False(SpinWait.SpinUntil(() => ends > 1, 1000), "the cancelled scan went on");
+            }
+            finally
+            {
+                Progress.ProgressEvent -= restart;
+                Progress.CategoryProgressEvent -= onEnd;
+            }
+            Assert.Equal(302, Assert.Single(manager.FoundErrors.Files.Errors).Items.Count);
         }
 
         [Fact]
