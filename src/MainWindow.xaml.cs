@@ -43,7 +43,7 @@ namespace ZalriLix
             }
 
             Manager.ErrorScanner.PropertyChanged +=InCancelChanged;
-            Manager.FoundErrors.PropertyChanged += InDeegresChanged;
+            Manager.FoundErrors.PropertyChanged += InDegreesChanged;
             Manager.BackUps.Files.CollectionChanged += InBackupsNoData;
 
             // Runs the activation check at startup with a null sender. On failure the purchase
@@ -103,7 +103,7 @@ namespace ZalriLix
         /// Turns the total error count into the gauge's height, label position and temperature
         /// text, and keeps each category's "Found" label in step with its count.
         /// </summary>
-        private void InDeegresChanged(object sender, PropertyChangedEventArgs e)
+        private void InDegreesChanged(object sender, PropertyChangedEventArgs e)
         {
             // Passing this window as sender resets the gauge to its empty state whatever the
             // current count, showing 98.6.
@@ -324,7 +324,7 @@ namespace ZalriLix
         private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TabControl_Scan.Visibility = Visibility.Visible;
-            TabControl_Categogies.Visibility = Visibility.Visible;
+            TabControl_Categories.Visibility = Visibility.Visible;
             StackPanel_Settings.Visibility = Visibility.Visible;
 
             Grid_Backup.Visibility = Visibility.Hidden;
@@ -427,7 +427,7 @@ namespace ZalriLix
         private void Button_ScanScanNow_Click(object sender, RoutedEventArgs e)
         {
             // Bars and labels return to their starting state, so the "Found" refresh in
-            // InDeegresChanged skips them until each chapter completes.
+            // InDegreesChanged skips them until each chapter completes.
             ProgressBar_RegistryScan.Value = 0;
             ProgressBar_FilesScan.Value = 0;
             ProgressBar_PrivacyScan.Value = 0;
@@ -445,7 +445,7 @@ namespace ZalriLix
             ProgressBar_PrivacyScan.Value = 0;
 
             // Passing this window as sender resets the gauge to empty before the new scan starts.
-            InDeegresChanged(this,null);
+            InDegreesChanged(this,null);
 
             Manager.ScanAsync();
         }
@@ -461,9 +461,9 @@ namespace ZalriLix
                 int startcount = Manager.FoundErrors.TotalCount;
                 await Manager.DeleteRegKeysAsync();
                 // A null sender makes the gauge recompute from the current count.
-                InDeegresChanged(null,null);
+                InDegreesChanged(null,null);
                 await Manager.DeleteFilesAsync();
-                InDeegresChanged(null,null);
+                InDegreesChanged(null,null);
 
                 TextBlock_ScanErrorsCount.Visibility = Visibility.Collapsed;
                 TextBlock_ScanFixedCount.Visibility = Visibility.Visible;
@@ -485,7 +485,7 @@ namespace ZalriLix
             // categories page hides it again.
             if (Manager.FoundErrors.Registry.Errors.Count == 0)
             {
-                TextBlock_ScanDaetailsNoData.Visibility = Visibility.Visible;
+                TextBlock_ScanDetailsNoData.Visibility = Visibility.Visible;
             }
             TabControl_Scan.SelectedIndex = 1;
         }
@@ -495,7 +495,7 @@ namespace ZalriLix
             ItemsControl_ErrorGroups.ItemsSource = Manager.FoundErrors.Files.Errors;
             if (Manager.FoundErrors.Files.Errors.Count == 0)
             {
-                TextBlock_ScanDaetailsNoData.Visibility = Visibility.Visible;
+                TextBlock_ScanDetailsNoData.Visibility = Visibility.Visible;
             }
             TabControl_Scan.SelectedIndex = 1;
         }
@@ -505,7 +505,7 @@ namespace ZalriLix
             ItemsControl_ErrorGroups.ItemsSource = Manager.FoundErrors.Privacy.Errors;
             if (Manager.FoundErrors.Privacy.Errors.Count == 0)
             {
-                TextBlock_ScanDaetailsNoData.Visibility = Visibility.Visible;
+                TextBlock_ScanDetailsNoData.Visibility = Visibility.Visible;
             }
             TabControl_Scan.SelectedIndex = 1;
         }
@@ -539,7 +539,7 @@ namespace ZalriLix
 
         private void Button_CategoriesDetailsBack_Click(object sender, RoutedEventArgs e)
         {
-            TextBlock_ScanDaetailsNoData.Visibility = Visibility.Collapsed;
+            TextBlock_ScanDetailsNoData.Visibility = Visibility.Collapsed;
             TabControl_Scan.SelectedIndex = 0;
         }
 
@@ -560,7 +560,7 @@ namespace ZalriLix
         private void Button_Backups_Click(object sender, RoutedEventArgs e)
         {
             TabControl_Scan.Visibility = Visibility.Hidden;
-            TabControl_Categogies.Visibility = Visibility.Hidden;
+            TabControl_Categories.Visibility = Visibility.Hidden;
             StackPanel_Settings.Visibility = Visibility.Hidden;
 
             Grid_Activate.Visibility = Visibility.Hidden;
@@ -579,7 +579,7 @@ namespace ZalriLix
         private void Button_Activate_Click(object sender, RoutedEventArgs e)
         {
             TabControl_Scan.Visibility = Visibility.Hidden;
-            TabControl_Categogies.Visibility = Visibility.Hidden;
+            TabControl_Categories.Visibility = Visibility.Hidden;
             StackPanel_Settings.Visibility = Visibility.Hidden;
 
             Grid_Backup.Visibility = Visibility.Hidden;
@@ -598,7 +598,7 @@ namespace ZalriLix
         private void Button_About_Click(object sender, RoutedEventArgs e)
         {
             TabControl_Scan.Visibility = Visibility.Hidden;
-            TabControl_Categogies.Visibility = Visibility.Hidden;
+            TabControl_Categories.Visibility = Visibility.Hidden;
             StackPanel_Settings.Visibility = Visibility.Hidden;
 
             Grid_Backup.Visibility = Visibility.Hidden;
@@ -620,7 +620,7 @@ namespace ZalriLix
         private async void Button_Update_Click(object sender, RoutedEventArgs e)
         {
             TabControl_Scan.Visibility = Visibility.Hidden;
-            TabControl_Categogies.Visibility = Visibility.Hidden;
+            TabControl_Categories.Visibility = Visibility.Hidden;
             StackPanel_Settings.Visibility = Visibility.Hidden;
 
             Grid_Backup.Visibility = Visibility.Hidden;
@@ -664,7 +664,7 @@ namespace ZalriLix
         {
             Grid_Backup.Visibility = Visibility.Hidden;
             TabControl_Scan.Visibility = Visibility.Visible;
-            TabControl_Categogies.Visibility = Visibility.Visible;
+            TabControl_Categories.Visibility = Visibility.Visible;
             StackPanel_Settings.Visibility = Visibility.Visible;
 
             Button_Backups.FontWeight = FontWeights.Normal;
@@ -772,7 +772,7 @@ namespace ZalriLix
         {
             Grid_Activate.Visibility = Visibility.Hidden;
             TabControl_Scan.Visibility = Visibility.Visible;
-            TabControl_Categogies.Visibility = Visibility.Visible;
+            TabControl_Categories.Visibility = Visibility.Visible;
             StackPanel_Settings.Visibility = Visibility.Visible;
 
             Button_Activate.FontWeight = FontWeights.Normal;
@@ -804,7 +804,7 @@ namespace ZalriLix
         {
             Grid_Update.Visibility = Visibility.Hidden;
             TabControl_Scan.Visibility = Visibility.Visible;
-            TabControl_Categogies.Visibility = Visibility.Visible;
+            TabControl_Categories.Visibility = Visibility.Visible;
             StackPanel_Settings.Visibility = Visibility.Visible;
 
             Button_Update.FontWeight = FontWeights.Normal;
@@ -814,7 +814,7 @@ namespace ZalriLix
         {
             Grid_About.Visibility = Visibility.Hidden;
             TabControl_Scan.Visibility = Visibility.Visible;
-            TabControl_Categogies.Visibility = Visibility.Visible;
+            TabControl_Categories.Visibility = Visibility.Visible;
             StackPanel_Settings.Visibility = Visibility.Visible;
 
             Button_About.FontWeight = FontWeights.Normal;

@@ -116,12 +116,12 @@ namespace ZalriLix.DataClasses
                 // strips the stamp. Example: "Registry 20250312101500.bak" ends in 14 digits, so 18
                 // characters go and "Registry " is left; digits in the group's name stay.
                 name = name.Substring(name.IndexOf('\\') + 1);
-                var numLenght = 4;
+                var numLength = 4;
                 for (var i = name.Length - 5; i > 0 && char.IsDigit(name[i]); i--)
                 {
-                    numLenght++;
+                    numLength++;
                 }
-                name = name.Remove(name.Length - numLenght);
+                name = name.Remove(name.Length - numLength);
                 Files.Add(new BackUpFile(s, name, File.GetCreationTime(s)));
             }
         }

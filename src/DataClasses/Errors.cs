@@ -518,7 +518,7 @@ namespace ZalriLix.DataClasses
         public static readonly string InvalidFileTypeReference = "Invalid file type reference";
         public static readonly string InvalidContextMenuEntry = "Invalid context menu entry";
         public static readonly string InvalidFileExtension = "Invalid file extension";
-        public static readonly string InvalidHelpFileEnty = "Invalid help file entry";
+        public static readonly string InvalidHelpFileEntry = "Invalid help file entry";
         public static readonly string InvalidUninstallEntry = "Invalid uninstall entry";
         public static readonly string InvalidApplicationPath = "Invalid application path";
         public static readonly string InvalidFirewallRule = "Invalid firewall rule";
