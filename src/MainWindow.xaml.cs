@@ -221,20 +221,18 @@ namespace ZalriLix
                     // GetProgress writes through them.
                     _progressBar = ProgressBar_RegistryScan;
                     _progressTextBlock = TextBlock_RegistryScanKey;
-                    TextBlock tbProgress = TextBlock_RegistryScanCategory;
-                    TextBlock tbProgressKey = TextBlock_RegistryScanKey;
                     if (name != "Complete")
                     {
                         string progressString = string.Format("{0} ({1}/{2})", name, current, total);
                         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                        delegate { tbProgress.Text = progressString; }), null);
+                        delegate { TextBlock_RegistryScanCategory.Text = progressString; }), null);
                         return;
                     }
                     string progressStringDone = string.Format("Found {0} Errors", Manager.FoundErrors.Registry.TotalCount);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { tbProgress.Text = progressStringDone; }), null);
+                    delegate { TextBlock_RegistryScanCategory.Text = progressStringDone; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new SendOrPostCallback(
-                    delegate { tbProgressKey.Text = "Complete"; }), null);
+                    delegate { TextBlock_RegistryScanKey.Text = "Complete"; }), null);
                     break;
                 case "Files":
                     double maxF = 0;
@@ -253,20 +251,18 @@ namespace ZalriLix
                     // queued with the previous targets.
                     _progressBar = ProgressBar_FilesScan;
                     _progressTextBlock = TextBlock_FilesScanKey;
-                    TextBlock tbProgress2 = TextBlock_FilesScanCategory;
-                    TextBlock tbProgressKey2 = TextBlock_FilesScanKey;
                     if (name != "Complete")
                     {
                         string progressString = string.Format("{0} ({1}/{2})", name, current, total);
                         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                        delegate { tbProgress2.Text = progressString; }), null);
+                        delegate { TextBlock_FilesScanCategory.Text = progressString; }), null);
                         return;
                     }
                     progressStringDone = string.Format("Found {0} Errors", Manager.FoundErrors.Files.TotalCount);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { tbProgress2.Text = progressStringDone; }), null);
+                    delegate { TextBlock_FilesScanCategory.Text = progressStringDone; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new SendOrPostCallback(
-                    delegate { tbProgressKey2.Text = "Complete"; }), null);
+                    delegate { TextBlock_FilesScanKey.Text = "Complete"; }), null);
                     break;
                 case "Privacy":
                     double maxP = 0;
@@ -283,13 +279,11 @@ namespace ZalriLix
 
                     _progressBar = ProgressBar_PrivacyScan;
                     _progressTextBlock = TextBlock_PrivacyScanKey;
-                    TextBlock tbProgress3 = TextBlock_PrivacyScanCategory;
-                    TextBlock tbProgressKey3 = TextBlock_PrivacyScanKey;
                     if (name != "Complete")
                     {
                         string progressString = string.Format("{0} ({1}/{2})", name, current, total);
                         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                        delegate { tbProgress3.Text = progressString; }), null);
+                        delegate { TextBlock_PrivacyScanCategory.Text = progressString; }), null);
                         return;
                     }
                     progressStringDone = string.Format("Found {0} Errors", Manager.FoundErrors.Privacy.TotalCount);
@@ -307,9 +301,9 @@ namespace ZalriLix
                         w.Show();
                     }
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new SendOrPostCallback(
-                    delegate { tbProgress3.Text = progressStringDone; }), null);
+                    delegate { TextBlock_PrivacyScanCategory.Text = progressStringDone; }), null);
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new SendOrPostCallback(
-                    delegate { tbProgressKey3.Text = "Complete"; }), null);
+                    delegate { TextBlock_PrivacyScanKey.Text = "Complete"; }), null);
                     break;
             }
         }

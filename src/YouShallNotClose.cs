@@ -13,7 +13,7 @@ namespace ZalriLix
     /// <summary>
     /// Interaction logic for YouShallNotClose.xaml
     /// </summary>
-    public partial class YouShallNotClose : Window, IComponentConnector
+    public partial class YouShallNotClose : Window
     {
         /// <summary>
         /// Carries the user's choice to CloseAnyway handlers; Yes is true only when the
@@ -94,8 +94,7 @@ namespace ZalriLix
                 // Continue stays disabled until the countdown ends, so closing anyway cannot be
                 // confirmed for about five seconds.
                 Button_Continue.IsEnabled = false;
-                var t = Task.Factory.StartNew(Countdown);
-                await t;
+                await Task.Factory.StartNew(Countdown);
 
                 // The await resumes on the UI thread, so the button can be touched directly here.
                 Button_Continue.IsEnabled = true;

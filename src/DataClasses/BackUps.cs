@@ -228,33 +228,33 @@ namespace ZalriLix.DataClasses
                         // A failure on one entry is swallowed so later entries are still restored.
                         try
                         {
-                            RegistryKey reserv;
+                            RegistryKey regKey;
 
                             // The hive is found by searching for its name anywhere in the key; other
                             // hives are skipped.
                             if (key.IndexOf("HKEY_CLASSES_ROOT", StringComparison.Ordinal) != -1)
-                                reserv = Registry.ClassesRoot;
+                                regKey = Registry.ClassesRoot;
                             else if (key.IndexOf("HKEY_CURRENT_USER", StringComparison.Ordinal) != -1)
-                                reserv = Registry.CurrentUser;
+                                regKey = Registry.CurrentUser;
                             else if (key.IndexOf("HKEY_LOCAL_MACHINE", StringComparison.Ordinal) != -1)
-                                reserv = Registry.LocalMachine;
+                                regKey = Registry.LocalMachine;
                             else
                                 continue;
 
                             // CreateSubKey opens the path after the first backslash, creating it if
                             // absent.
                             if (key.IndexOf('\\') != -1)
-                                reserv = reserv.CreateSubKey(key.Substring(key.IndexOf('\\') + 1));
+                                regKey = regKey.CreateSubKey(key.Substring(key.IndexOf('\\') + 1));
 
-                            if (reserv == null)
+                            if (regKey == null)
                                 continue;
 
                             // Entries with a null name or value only recreate the key; values are
                             // written as strings.
                             if (erName != null && value != null)
-                                reserv.SetValue(erName, value);
-                            reserv.Flush();
-                            reserv.Close();
+                                regKey.SetValue(erName, value);
+                            regKey.Flush();
+                            regKey.Close();
                         }
                         catch (Exception)
                         {

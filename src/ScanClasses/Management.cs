@@ -215,9 +215,8 @@ namespace ZalriLix.ScanClasses
         public async Task DeleteRegKeysAsync()
         {
             RegistryKey regKey = null;
-            foreach (ErrorGroup errs in FoundErrors.Registry.Errors)
+            foreach (ErrorGroup group in FoundErrors.Registry.Errors)
             {
-                ErrorGroup group = errs;
                 // Each group is backed up before any of its keys are removed, so a backup exists
                 // even if every deletion in it fails.
                 BackUps.SaveNewBackup(group);
