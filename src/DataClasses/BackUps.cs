@@ -261,7 +261,6 @@ namespace ZalriLix.DataClasses
                             // ignored
                         }
                     }
-                    file.Close();
                 }
             });
         }
